@@ -79,7 +79,6 @@ namespace CodeBuilder.io
             String addStr = "";
             addStr = "          string addStr = " + '"' + "insert into " + st.Name;
             IList<SQLColumn> columns = ColumnsUtils.GetColumns(st.Id);
-            addStr = addStr.Substring(0, addStr.Length - 1);
             addStr = addStr + " values(";
             // Column 1 is left out of the insert, so the database must fill the key itself. No
             // column list is written, so the value order must match the table's column order
@@ -269,8 +268,8 @@ namespace CodeBuilder.io
                     SQLTable fktable = TablesUtils.GetSqlTableById(fkId);
                     // Each row runs one extra query per foreign key column through the related
                     // table's Get...ByKey. The key is converted with ToInt32, so related keys must
-                    // be int. The property uses the raw column name, not the capitalized one.
-                    sw.WriteLine("                  temp." + column.Name + " = " + fktable.Name + "Services." + "Get" + fktable.Name + "ByKey(Convert.ToInt32(dr[" + '"' + column.Name + '"' + "]));");
+                    // be int. The property uses the capitalized name, as every other property does.
+                    sw.WriteLine("                  temp." + columnName + " = " + fktable.Name + "Services." + "Get" + fktable.Name + "ByKey(Convert.ToInt32(dr[" + '"' + column.Name + '"' + "]));");
                 }
             }
             sw.WriteLine("                  list.Add(temp);");
@@ -357,7 +356,7 @@ namespace CodeBuilder.io
                 {
                     int fkId = ForeignkeyUtils.GetRKeyId(st, column.Colid);
                     SQLTable fktable = TablesUtils.GetSqlTableById(fkId);
-                    sw.WriteLine("                  temp." + column.Name + " = " + fktable.Name + "Services." + "Get" + fktable.Name + "ByKey(Convert.ToInt32(dr[" + '"' + column.Name + '"' + "]));");
+                    sw.WriteLine("                  temp." + columnName + " = " + fktable.Name + "Services." + "Get" + fktable.Name + "ByKey(Convert.ToInt32(dr[" + '"' + column.Name + '"' + "]));");
                 }
             }
             sw.WriteLine("                  list.Add(temp);");
@@ -414,7 +413,7 @@ namespace CodeBuilder.io
                 {
                     int fkId = ForeignkeyUtils.GetRKeyId(st, column.Colid);
                     SQLTable fktable = TablesUtils.GetSqlTableById(fkId);
-                    sw.WriteLine("                  " + beanLowName + "." + column.Name + " = " + fktable.Name + "Services." + "Get" + fktable.Name + "ByKey(Convert.ToInt32(dr[" + '"' + column.Name + '"' + "]));");
+                    sw.WriteLine("                  " + beanLowName + "." + columnName + " = " + fktable.Name + "Services." + "Get" + fktable.Name + "ByKey(Convert.ToInt32(dr[" + '"' + column.Name + '"' + "]));");
                 }
             }
             sw.WriteLine("              }");
