@@ -38,7 +38,9 @@ static class Program
 class Catalog
 {
     public readonly List<string> Names = new() { "master" };
-    // Keeps each shared in-memory database alive; also the lock that one batch at a time holds.
+    // One batch at a time runs, across all connections.
+    public readonly object Lock = new();
+    // Keeps each shared in-memory database alive.
     readonly List<SqliteConnection> keepers = new();
 
     // syscolumns.xtype for the first word of a declared type.
@@ -78,8 +80,6 @@ create temp table sysdatabases(name nvarchar(128), dbid int);";
             Names.Add(name);
         }
     }
-
-    public object Lock => keepers;
 
     static SqliteConnection Open(string name)
     {
