@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data.Common;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.Text;
@@ -109,7 +110,8 @@ namespace CodeBuilder
             string password = txtPassword.Text.Trim();
             string database = "";
             // While the list is empty, the connection goes to master. With the defaults this gives
-            // "server=.;database=master;uid=sa;pwd=sa;".
+            // "server=.;database=master;uid=sa;pwd=sa;", and Windows authentication gives
+            // "integrated security=true" in place of uid and pwd.
             if (cboDatabaseName.Items.Count > 0)
             {
                 database = cboDatabaseName.Text;
@@ -118,11 +120,20 @@ namespace CodeBuilder
             {
                 database = "master";
             }
+            // Each value is quoted where it holds a ';', '=' or quote, so it stays one setting.
             StringBuilder sb = new StringBuilder();
-            sb.Append("server=" + server + ";");
-            sb.Append("database=" + database + ";");
-            sb.Append("uid=" + user + ";");
-            sb.Append("pwd=" + password + ";");
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "server", server);
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "database", database);
+            if (cboAuthentication.Text == "Windows 身份验证")
+            {
+                DbConnectionStringBuilder.AppendKeyValuePair(sb, "integrated security", "true");
+            }
+            else
+            {
+                DbConnectionStringBuilder.AppendKeyValuePair(sb, "uid", user);
+                DbConnectionStringBuilder.AppendKeyValuePair(sb, "pwd", password);
+            }
+            sb.Append(";");
             return sb;
         }
 
@@ -194,9 +205,10 @@ namespace CodeBuilder
 
         private void btnGenerate_Click(object sender, EventArgs e)
         {
-            folderBrowserDialog1.ShowDialog();
-            string path = folderBrowserDialog1.SelectedPath;
-            // An empty path means no folder has been chosen, and nothing is written.
+            DialogResult chosen = folderBrowserDialog1.ShowDialog();
+            string path = chosen == DialogResult.OK ? folderBrowserDialog1.SelectedPath : "";
+            // An empty path means no folder has been chosen, or the dialog was cancelled, and
+            // nothing is written.
             if (path != "")
             {
                 string modelsNamespace = txtModels.Text.Trim();

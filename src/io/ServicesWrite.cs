@@ -27,41 +27,43 @@ namespace CodeBuilder.io
             // Create does nothing if the folder already exists, so regenerating reuses it.
             tempDir.Create();
             //写文件
-            StreamWriter sw = new StreamWriter(tempPath + "\\" + table.Name + "Services.cs");
-            sw.WriteLine("using System;");
-            sw.WriteLine("using System.Collections.Generic;");
-            sw.WriteLine("using System.Text;");
-            sw.WriteLine("using System.Data;");
-            sw.WriteLine("using System.Data.SqlClient;");
-            // The bean namespace is read from TableWrite's static field, so TableWrite must set it
-            // first; if it is null or empty, no using line is emitted.
-            if (null != TableWrite.MyNameSpace && "" != TableWrite.MyNameSpace)
+            using (StreamWriter sw = new StreamWriter(tempPath + "\\" + table.Name + "Services.cs"))
             {
-                sw.WriteLine("using " + TableWrite.MyNameSpace + ";");
+                sw.WriteLine("using System;");
+                sw.WriteLine("using System.Collections.Generic;");
+                sw.WriteLine("using System.Text;");
+                sw.WriteLine("using System.Data;");
+                sw.WriteLine("using System.Data.SqlClient;");
+                // The bean namespace is read from TableWrite's static field, so TableWrite must set it
+                // first; if it is null or empty, no using line is emitted.
+                if (null != TableWrite.MyNameSpace && "" != TableWrite.MyNameSpace)
+                {
+                    sw.WriteLine("using " + TableWrite.MyNameSpace + ";");
+                }
+                sw.WriteLine("");
+                sw.WriteLine("namespace " + space);
+                sw.WriteLine("{");
+                // For table "Users" this gives class "UsersServices", the name other generated files
+                // use to resolve foreign keys.
+                sw.WriteLine("  public class " + table.Name + "Services");
+                sw.WriteLine("  {");
+                //Get***All()
+                MethodSelectWrite(sw, table);
+                //Get***ByKey()
+                MethodSelectByKeyWrite(sw, table);
+                //Add***()
+                MethodAddWrite(sw, table);
+                //Update***ByKey()
+                MethodUpdateWrite(sw, table);
+                //Delete***ByKey()
+                MethodDeleteWrite(sw, table);
+                //GetAny
+                MethodSelectAnyWrite(sw, table);
+                sw.WriteLine("  }");
+                sw.WriteLine("}");
+                sw.Flush();
+                sw.Close();
             }
-            sw.WriteLine("");
-            sw.WriteLine("namespace " + space);
-            sw.WriteLine("{");
-            // For table "Users" this gives class "UsersServices", the name other generated files
-            // use to resolve foreign keys.
-            sw.WriteLine("  public class " + table.Name + "Services");
-            sw.WriteLine("  {");
-            //Get***All()
-            MethodSelectWrite(sw, table);
-            //Get***ByKey()
-            MethodSelectByKeyWrite(sw, table);
-            //Add***()
-            MethodAddWrite(sw, table);
-            //Update***ByKey()
-            MethodUpdateWrite(sw, table);
-            //Delete***ByKey()
-            MethodDeleteWrite(sw, table);
-            //GetAny
-            MethodSelectAnyWrite(sw, table);
-            sw.WriteLine("  }");
-            sw.WriteLine("}");
-            sw.Flush();
-            sw.Close();
         }
 
         //插入方法
@@ -327,7 +329,9 @@ namespace CodeBuilder.io
                     //时间
                     if (type == "DateTime")
                     {
-                        sw.WriteLine("          if(null != " + beanLow + "." + columnName + ")");
+                        // A DateTime is never null: an unset one is DateTime.MinValue, as an unset
+                        // number is 0, so only a set date filters.
+                        sw.WriteLine("          if(DateTime.MinValue != " + beanLow + "." + columnName + ")");
                         sw.WriteLine("          {");
                         sw.WriteLine("              str += " + '"' + " and " + columnName + " = @" + columnName + '"' + ";");
                         sw.WriteLine("              pars.Add(new SqlParameter(" + '"' + "@" + columnName + '"' + ", " + beanLow + "." + columnName + "));");

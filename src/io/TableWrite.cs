@@ -23,30 +23,32 @@ namespace CodeBuilder.io
             String tempPath = path + "\\models";
             DirectoryInfo tempDir = new DirectoryInfo(tempPath);
             tempDir.Create();
-            StreamWriter sw = new StreamWriter(tempPath + "\\" + table.Name + ".cs");
-            sw.WriteLine("using System;");
-            sw.WriteLine("");
-            sw.WriteLine("namespace " + space);
-            sw.WriteLine("{");
-            sw.WriteLine("  public class " + table.Name);
-            sw.WriteLine("  {");
-            IList<SQLColumn> columns = ColumnsUtils.GetColumns(table.Id);
-            foreach (SQLColumn column in columns)
+            using (StreamWriter sw = new StreamWriter(tempPath + "\\" + table.Name + ".cs"))
             {
-                String columnName = column.Name;
-                columnName = columnName.Substring(0, 1).ToUpper() + columnName.Substring(1);
-                String type = ColumnTypeEnum.GetColumnType(column.Xtype);
-                //是外键
-                if (ForeignkeyUtils.IsForeignKey(table, column.Colid))
+                sw.WriteLine("using System;");
+                sw.WriteLine("");
+                sw.WriteLine("namespace " + space);
+                sw.WriteLine("{");
+                sw.WriteLine("  public class " + table.Name);
+                sw.WriteLine("  {");
+                IList<SQLColumn> columns = ColumnsUtils.GetColumns(table.Id);
+                foreach (SQLColumn column in columns)
                 {
-                    type = TablesUtils.GetSqlTableById(ForeignkeyUtils.GetRKeyId(table, column.Colid)).Name;
+                    String columnName = column.Name;
+                    columnName = columnName.Substring(0, 1).ToUpper() + columnName.Substring(1);
+                    String type = ColumnTypeEnum.GetColumnType(column.Xtype);
+                    //是外键
+                    if (ForeignkeyUtils.IsForeignKey(table, column.Colid))
+                    {
+                        type = TablesUtils.GetSqlTableById(ForeignkeyUtils.GetRKeyId(table, column.Colid)).Name;
+                    }
+                    sw.WriteLine("      public " + type + " " + columnName + " { get; set; }");
                 }
-                sw.WriteLine("      public " + type + " " + columnName + " { get; set; }");
+                sw.WriteLine("  }");
+                sw.WriteLine("}");
+                sw.Flush();
+                sw.Close();
             }
-            sw.WriteLine("  }");
-            sw.WriteLine("}");
-            sw.Flush();
-            sw.Close();
         }
     }
 }

@@ -12,7 +12,9 @@ namespace CodeBuilder.utls
         public static IList<string> GetDataBase(string server, string user, string password)
         {
             IList<string> list = new List<string>();
-            string connStr = "server=" + server + ";database=master;uid=" + user + ";pwd=" + password + ";";
+            // Form1 has just pointed DBHelper at master with this server, user and password and the
+            // chosen authentication, so the list is read on that tested connection.
+            string connStr = DBHelper.DBConnectionString;
             using (SqlConnection conn = new SqlConnection(connStr))
             {
                 SqlCommand cmd = new SqlCommand("select name from sysdatabases", conn);

@@ -34,6 +34,26 @@ namespace CodeBuilder.Tests
             return (string)typeof(Form1).GetMethod("TestConnection", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
         }
 
+        private static string GetStringBuilder(Form1 form)
+        {
+            return typeof(Form1).GetMethod("GetStringBuilder", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null).ToString();
+        }
+
+        /// <summary>While the returned timer runs, each MessageBox shown is answered as the user's OK does.</summary>
+        private static Timer AnswerMessageBoxes()
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    open.Close();
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
         /// <summary>The window as it starts, pointed at the stand-in.</summary>
         private Form1 Start()
         {
@@ -84,12 +104,17 @@ namespace CodeBuilder.Tests
         public void AuthenticationSwitchesTheBoxesAndListsTheDatabases()
         {
             using (Form1 form = Start())
+            using (AnswerMessageBoxes())
             {
                 ComboBox authentication = Get<ComboBox>(form, "cboAuthentication");
                 ComboBox databases = Get<ComboBox>(form, "cboDatabaseName");
                 authentication.SelectedIndex = 0;
                 Assert.False(Get<TextBox>(form, "txtUserName").Enabled);
                 Assert.False(Get<TextBox>(form, "txtPassword").Enabled);
+                // Windows authentication asks for the Windows account, not sa; the stand-in takes
+                // only SQL logins, so nothing is listed.
+                Assert.Equal("server=" + standIn.Server + ";database=master;integrated security=true;", GetStringBuilder(form));
+                Assert.Empty(databases.Items);
                 authentication.SelectedIndex = 1;
                 Assert.True(Get<TextBox>(form, "txtUserName").Enabled);
                 Assert.True(Get<TextBox>(form, "txtPassword").Enabled);
@@ -147,10 +172,13 @@ namespace CodeBuilder.Tests
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
             });
-            string output = mcs.StandardOutput.ReadToEnd();
+            string output = mcs.StandardOutput.ReadToEnd() + mcs.StandardError.ReadToEnd();
             mcs.WaitForExit();
             Assert.True(mcs.ExitCode == 0, output);
+            // The DateTime filter of GetAny tests a value that is set, not one that can never be null.
+            Assert.DoesNotContain("CS0472", output);
             Directory.Delete(path, true);
         }
 
