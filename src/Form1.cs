@@ -56,7 +56,7 @@ namespace CodeBuilder
         /// <summary>
         /// 切换身份验证方式并加载数据库列表
         /// </summary>
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void cboAuthentication_SelectedIndexChanged(object sender, EventArgs e)
         {
             cboDatabaseName.Items.Clear();
             // This literal must match the item text added to cboAuthentication in
@@ -343,7 +343,7 @@ namespace CodeBuilder
             this.cboAuthentication.Size = new Size(138, 20);
             this.cboAuthentication.TabIndex = 9;
             this.cboAuthentication.Tag = "";
-            this.cboAuthentication.SelectedIndexChanged += new EventHandler(this.comboBox1_SelectedIndexChanged);
+            this.cboAuthentication.SelectedIndexChanged += new EventHandler(this.cboAuthentication_SelectedIndexChanged);
             // 
             // txtPassword
             // 
