@@ -24,11 +24,9 @@ namespace CodeBuilder.utls
                 // Tables named dtproperties are left out of the list.
                 if (name != "dtproperties") {
                     st.Id = Convert.ToInt32(dr["id"]);
-                    string name2 = dr["name"].ToString();
                     // The first letter is upper-cased and the rest is left as is. For example,
                     // "orders" becomes "Orders".
-                    name2 = name2.Substring(0, 1).ToUpper() + name2.Substring(1);
-                    st.Name = name2;
+                    st.Name = name.Substring(0, 1).ToUpper() + name.Substring(1);
                     list.Add(st);
                 }
             }
@@ -50,9 +48,7 @@ namespace CodeBuilder.utls
                 string name = dr["name"].ToString();
                 if (name != "dtproperties") {
                     sqlTable.Id= Convert.ToInt32(dr["id"]);
-                    string name2 = dr["name"].ToString();
-                    name2 = name2.Substring(0, 1).ToUpper() + name2.Substring(1);
-                    sqlTable.Name = name2;
+                    sqlTable.Name = name.Substring(0, 1).ToUpper() + name.Substring(1);
                 }
                 // Only the first matching row is used.
                 break;
