@@ -78,8 +78,7 @@ namespace CodeBuilder.io
             sw.WriteLine("      public static int Add" + st.Name + "(" + st.Name + " " + beanLow + ")");
             sw.WriteLine("      {");
             //sql代码
-            String addStr = "";
-            addStr = "          string addStr = " + '"' + "insert into " + st.Name;
+            String addStr = "          string addStr = " + '"' + "insert into " + st.Name;
             IList<SQLColumn> columns = ColumnsUtils.GetColumns(st.Id);
             addStr = addStr + " values(";
             // Column 1 is left out of the insert, so the database must fill the key itself. No
@@ -87,8 +86,6 @@ namespace CodeBuilder.io
             // without the key.
             foreach (SQLColumn column in columns)
             {
-                String columnName = column.Name;
-                columnName = columnName.Substring(0, 1).ToUpper() + columnName.Substring(1);
                 if (column.Colid != 1)
                 {
                     addStr = addStr + "@" + column.Name + ",";
@@ -116,8 +113,6 @@ namespace CodeBuilder.io
                     //是外键
                     else
                     {
-                        int fkId = ForeignkeyUtils.GetRKeyId(st, column.Id);
-                        SQLTable fktable = TablesUtils.GetSqlTableById(fkId);
                         sw.WriteLine("               new SqlParameter(" + '"' + "@" + column.Name + '"' + ", " + beanLow + "." + columnName + ".Id),");
                     }
                 }
@@ -184,8 +179,6 @@ namespace CodeBuilder.io
                     //是外键
                     else
                     {
-                        int fkId = ForeignkeyUtils.GetRKeyId(st, column.Id);
-                        SQLTable fktable = TablesUtils.GetSqlTableById(fkId);
                         sw.WriteLine("              new SqlParameter(" + '"' + "@" + column.Name + '"' + ", " + beanLow + "." + columnName + ".Id),");
                     }
                 }
@@ -284,8 +277,7 @@ namespace CodeBuilder.io
         //模糊查询方法
         public static void MethodSelectAnyWrite(StreamWriter sw, SQLTable st)
         {
-            String beanLow = st.Name;
-            beanLow = st.Name.Substring(0, 1).ToLower() + st.Name.Substring(1);
+            String beanLow = st.Name.Substring(0, 1).ToLower() + st.Name.Substring(1);
             sw.WriteLine("");
             sw.WriteLine("      public static IList<" + st.Name + "> GetAny(" + st.Name + " " + beanLow + ")");
             sw.WriteLine("      {");
@@ -346,9 +338,7 @@ namespace CodeBuilder.io
             sw.WriteLine("              foreach (DataRow dr in dt.Rows)");
             sw.WriteLine("              {");
             sw.WriteLine("                  " + st.Name + " temp = new " + st.Name + "();");
-            // The columns are read from the database a second time for the row-mapping part.
-            IList<SQLColumn> columns2 = ColumnsUtils.GetColumns(st.Id);
-            foreach (SQLColumn column in columns2)
+            foreach (SQLColumn column in columns)
             {
                 String columnName = column.Name;
                 columnName = columnName.Substring(0, 1).ToUpper() + columnName.Substring(1);
@@ -407,11 +397,10 @@ namespace CodeBuilder.io
             foreach (SQLColumn column in columns)
             {
                 String columnName = column.Name;
-                String columnName2 = column.Name;
                 columnName = columnName.Substring(0, 1).ToUpper() + columnName.Substring(1);
                 if (!ForeignkeyUtils.IsForeignKey(st, column.Colid))
                 {
-                    sw.WriteLine("                  " + beanLowName + "." + columnName + " = Convert.To" + ColumnTypeEnum.GetColumnTypeForConvert(column.Xtype) + "(dr[" + '"' + columnName2 + '"' + "]);");
+                    sw.WriteLine("                  " + beanLowName + "." + columnName + " = Convert.To" + ColumnTypeEnum.GetColumnTypeForConvert(column.Xtype) + "(dr[" + '"' + column.Name + '"' + "]);");
                 }
                 else
                 {
